@@ -22,23 +22,4 @@ namespace OBDAVIO.Data.Helpers.DataSet
             return dc1.ColumnName.ToLowerInvariant().CompareTo(dc2.ColumnName.ToLowerInvariant());
         }
     }
-
-    /// <remarks>
-    /// modalità confronto: NON case sensitive
-    /// </remarks>
-    public class DataColumnNameEqualityComparer : IEqualityComparer<DataColumn>
-    {
-        public virtual bool Equals(DataColumn dc1, DataColumn dc2)
-        {
-            return DataColumnComparer.CompareColumns(dc1, dc2) == 0 ;
-        }
-
-        /// <summary>
-        /// Hashes the lower-cased name so the hash agrees with the case-insensitive Equals.
-        /// </summary>
-        public virtual int GetHashCode(DataColumn dc)
-        {
-            return dc.ColumnName.ToLowerInvariant().GetHashCode();
-        }
-    }
 }

@@ -14,9 +14,9 @@ namespace OBDAVIO.Desk.Code.Controls
             set 
             {
                 _RowsPerPage = value;
-                // Any page-size change returns to page 1; OnChanged fires here, before
+                // Any page-size change returns to the first page (0); OnChanged fires here, before
                 // OnRowsPerPageChanged receives the new page count.
-                this.PageId = 1;                
+                this.PageId = 0;                
 
                 if (this.OnRowsPerPageChanged != null) this.OnRowsPerPageChanged(this.TotalPages);                
             }

@@ -168,11 +168,13 @@ namespace OBDAVIO.Desk.UI.Forms
         public FormBrowser()
             : base()
         {
+            InitializeComponent();
         }
         
         public FormBrowser(CMDGUIFormMode mode)
             : base(mode)
         {
+            InitializeComponent();
         }
 
         /// <summary>
