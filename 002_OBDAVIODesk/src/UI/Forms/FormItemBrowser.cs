@@ -95,14 +95,14 @@ namespace OBDAVIO.Desk.UI.Forms
 
             listBind(dtDb, "Id", filteringRowFunc: new Func<DataRow, bool>[]
             {
-                dr => contains(dr["Code"], text) || contains(dr["Description"], text)
+                dr => contains(dr, "Code", text) || contains(dr, "Description", text)
             });
             treeviewBind(dsDb, dsDb.Tables.IndexOf(dtDb));
         }
 
-        private static bool contains(object value, string text)
+        private static bool contains(DataRow dr, string columnName, string text)
         {
-            return (DataSetConverterUtils.ToString(value) ?? string.Empty).IndexOf(text, StringComparison.OrdinalIgnoreCase) >= 0;
+            return DataSetUtils.GetRowValue(dr, columnName).IndexOf(text, StringComparison.OrdinalIgnoreCase) >= 0;
         }
 
         private void cmbState_SelectedIndexChanged(object sender, EventArgs e)
