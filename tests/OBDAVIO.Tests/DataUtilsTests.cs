@@ -32,14 +32,15 @@ namespace OBDAVIO.Tests
             DataTable first = table("A", "Id", typeof(int), "Name", typeof(string));
             DataTable second = first.Clone();
             first.Rows.Add(1, "uno");
+            first.Rows.Add(2, "due");
             second.Rows.Add(2, "due");
             second.Rows.Add(3, "tre");
 
             DataTable union = DataSetUtils.Union(first, second);
             Assert.Equal("Union", union.TableName);
-            Assert.Equal(new[] { 1, 2, 3 }, union.Rows.Cast<DataRow>().Select(r => (int)r["Id"]));
+            Assert.Equal(new[] { 1, 2, 2, 3 }, union.Rows.Cast<DataRow>().Select(r => (int)r["Id"]));
             Assert.Equal(typeof(int), union.Columns["Id"].DataType);
-            Assert.Equal(3, DataSetUtils.Union(first, second, true).Rows.Count);
+            Assert.Equal(new[] { "1 uno", "2 due", "3 tre" }, DataSetUtils.Union(first, second, true).Rows.Cast<DataRow>().Select(r => r["Id"] + " " + r["Name"]));
 
             Assert.Same(second, DataSetUtils.Union(first.Clone(), second));
             Assert.Same(first, DataSetUtils.Union(first, null, true));

@@ -57,6 +57,24 @@ namespace OBDAVIO.Tests
         }
 
         [Fact]
+        public void NewSearchOnALaterPageListsTheMatchesFromTheirOnlyPage()
+        {
+            using (FormItemBrowser form = new FormItemBrowser())
+            {
+                form.PagingSelector.Control.SelectedIndex = 1;
+                form.Controls.OfType<ToolStrip>().SelectMany(t => t.Items.OfType<ToolStripTextBox>()).Single().Text = "c1";
+                form.Search(false);
+
+                Assert.Equal(new[] { 1, 10, 11, 12, 13 }, ids(form));
+                Assert.Equal(1, form.PagingSelector.Control.Items.Count);
+                ToolStripItemCollection status = form.Controls.OfType<StatusStrip>().Single().Items;
+                Assert.Equal(2, status.Count);
+                Assert.Same(form.PagingSelector, status[1]);
+                Assert.True(((ToolStripStatusLabel)status[0]).Spring);
+            }
+        }
+
+        [Fact]
         public void FilterNarrowsTheList()
         {
             using (FormItemBrowser form = new FormItemBrowser())

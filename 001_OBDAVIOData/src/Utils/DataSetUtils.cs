@@ -62,10 +62,10 @@ namespace OBDAVIO.Data.Utils
                 {
                     try
                     {
-                        // The row here belongs to Second, not to the new table, so this Remove
-                        // throws and the empty catch swallows it; the row is then loaded as in the
-                        // non-distinct branch.
-                        newDataTable.Rows.Remove(objDr);
+                        // Removes the union's row whose values equal this one column by column,
+                        // so the row is then loaded once; with no such row Remove throws on null,
+                        // the empty catch swallows it and the row is simply loaded.
+                        newDataTable.Rows.Remove(newDataTable.Rows.Cast<DataRow>().FirstOrDefault(dr => dr.ItemArray.Zip(objDr.ItemArray, ColumnEqual).All(equal => equal)));
                     }
                     catch (Exception ex)
                     {

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Drawing;
+using System.Linq;
 using System.Windows.Forms;
 using OBDAVIO.Data.Utils;
 using OBDAVIO.Data.WS;
@@ -76,13 +77,6 @@ namespace OBDAVIO.Desk.UI.Forms
                 dsDb = response.DataSet;
                 dtDb = dsDb.Tables["Item"];
 
-                if (pagingSelector == null)
-                {
-                    pagingSelector = new OBDAVIOToolStripPagingSelector(dtDb.Rows.Count, RowsPerPage, () => Search(true, true));
-                    statusStrip.Items.Add(pagingSelector);
-                    statusStrip.PerformLayout();
-                    pagingSelector.Alignment = ToolStripItemAlignment.Right;
-                }
                 if (cmbState.Items.Count == 0)
                 {
                     foreach (DataRow dr in QueryUtils.SelectDistinct(dtDb, "State").Rows)
@@ -92,11 +86,23 @@ namespace OBDAVIO.Desk.UI.Forms
 
             if (!showLastSearchData) lastSearchText = txtFilter.Text;
             string text = lastSearchText;
+            Func<DataRow, bool> filter = dr => contains(dr, "Code", text) || contains(dr, "Description", text);
 
-            listBind(dtDb, "Id", filteringRowFunc: new Func<DataRow, bool>[]
+            // Una nuova ricerca conta le pagine sulle righe filtrate e riparte dalla prima pagina.
+            if (!showLastSearchData)
             {
-                dr => contains(dr, "Code", text) || contains(dr, "Description", text)
-            });
+                if (pagingSelector != null)
+                {
+                    pagingSelector.Alignment = ToolStripItemAlignment.Left;
+                    statusStrip.Items.Remove(pagingSelector);
+                }
+                pagingSelector = new OBDAVIOToolStripPagingSelector(dtDb.Rows.Cast<DataRow>().Count(filter), RowsPerPage, () => Search(true, true));
+                statusStrip.Items.Add(pagingSelector);
+                statusStrip.PerformLayout();
+                pagingSelector.Alignment = ToolStripItemAlignment.Right;
+            }
+
+            listBind(dtDb, "Id", filteringRowFunc: new[] { filter });
             treeviewBind(dsDb, dsDb.Tables.IndexOf(dtDb));
         }
 
