@@ -1,6 +1,6 @@
 // Stand-in for Excel, which can't run here: it keeps the cells written in memory and, when the
 // application is made visible, writes the used rows of the active sheet to standard output, cells
-// separated by tabs. Formatting calls are accepted and do nothing.
+// separated by tabs. Formatting calls are accepted and do nothing; quitting drops the workbooks.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -21,6 +21,8 @@ namespace Microsoft.Office.Interop.Excel
 
         public bool UserControl { get; set; }
 
+        public bool DisplayAlerts { get; set; }
+
         public bool Visible
         {
             get { return visible; }
@@ -33,6 +35,11 @@ namespace Microsoft.Office.Interop.Excel
         }
 
         public Application()
+        {
+            Workbooks = new Workbooks();
+        }
+
+        public void Quit()
         {
             Workbooks = new Workbooks();
         }

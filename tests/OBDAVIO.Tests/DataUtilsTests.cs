@@ -78,6 +78,11 @@ namespace OBDAVIO.Tests
 
             DataTable pairs = QueryUtils.SelectDistinct(dt, new[] { "State", "Kind" });
             Assert.Equal(new[] { "bx", "ax", "by", "x" }, pairs.Rows.Cast<DataRow>().Select(r => r[0].ToString() + r[1]));
+
+            DataTable split = table("S", "A", typeof(string), "B", typeof(string));
+            split.Rows.Add("1", "23");
+            split.Rows.Add("12", "3");
+            Assert.Equal(2, QueryUtils.SelectDistinct(split, new[] { "A", "B" }).Rows.Count);
         }
 
         [Fact]
@@ -128,6 +133,9 @@ namespace OBDAVIO.Tests
             Assert.True(new DataRowHashEqualityComparer(dt.Columns.Cast<DataColumn>(), "yyyy-MM-dd HH:mm").Equals(a, b));
             Assert.False(new DataRowHashEqualityComparer(dt.Columns.Cast<DataColumn>()).Equals(a, b));
             Assert.False(new DataRowHashEqualityComparer().Equals(a, b));
+
+            DataTable pairs = table("P", "A", typeof(int), "B", typeof(int));
+            Assert.False(new DataRowHashEqualityComparer().Equals(pairs.Rows.Add(1, 2), pairs.Rows.Add(2, 1)));
         }
 
         [Fact]
@@ -141,6 +149,7 @@ namespace OBDAVIO.Tests
             DataRow gone = main.Rows.Add(2, "B");
             child.Rows.Add(1, "f1");
             dsUpdate.AcceptChanges();
+            DataRow added = main.Rows.Add(3, "C");
 
             DataSet dsImport = new DataSet();
             DataTable mainImport = table("Main", "ItemId", typeof(int), "Code", typeof(string));
@@ -156,6 +165,7 @@ namespace OBDAVIO.Tests
             Assert.Equal("Tabelle non trovate sul dataset da importare: d_Missing, ", msg);
             Assert.Equal(new[] { "1 f1", "1 f2" }, child.Rows.Cast<DataRow>().Select(r => r["MainId"] + " " + r["Name"]));
             Assert.Equal(DataRowState.Deleted, gone.RowState);
+            Assert.Equal(DataRowState.Detached, added.RowState);
         }
 
         [Fact]
@@ -181,11 +191,16 @@ namespace OBDAVIO.Tests
             dt.Rows.Add(1, "uno");
             Assert.Equal("1 - uno", DataSetUtils.SerializeValues(dt.Rows[0]));
             Assert.Equal("1;uno", DataSetUtils.SerializeValues(dt.Rows[0], ";"));
+            Assert.Equal("-2 - due-", DataSetUtils.SerializeValues(dt.Rows.Add(-2, "due-")));
 
             DataTable back = new DataTable();
             back.ReadXml(new StringReader(DataSetUtils.SerializeDataTableToString(dt, "T")));
             Assert.Equal(typeof(int), back.Columns["Id"].DataType);
             Assert.Equal("uno", back.Rows[0]["Name"]);
+
+            DataTable unnamed = dt.Copy();
+            unnamed.TableName = string.Empty;
+            Assert.Contains("<T>", DataSetUtils.SerializeDataTableToString(unnamed, "T"));
         }
 
         [Fact]

@@ -294,7 +294,7 @@ namespace OBDAVIO.Data.Utils
                 drEqComparer = new DataRowHashEqualityComparer(collComp, null);
             }
 
-            var oldDataRows = dtOld.Rows.Cast<DataRow>();
+            var oldDataRows = new HashSet<DataRow>(dtOld.Rows.Cast<DataRow>(), drEqComparer);
             var newDataRows = dtNew.Rows.Cast<DataRow>();
             
             
@@ -302,10 +302,9 @@ namespace OBDAVIO.Data.Utils
             var ret = new List<DataRow>();
             foreach (var drNew in newDataRows)
             {
-                int drNewH = drEqComparer.GetHashCode(drNew);
-                // Rows match on equal hash codes only, so two different rows that collide count as
-                // the same. Each new row scans every old row, giving old×new hash computations.
-                if(!oldDataRows.Any(drOld => drEqComparer.GetHashCode(drOld) == drNewH))
+                // The old rows are hashed once; a new row matches an old one with the same hash
+                // only when the comparer also finds them equal.
+                if(!oldDataRows.Contains(drNew))
                     ret.Add(drNew);
             }
 
@@ -319,15 +318,16 @@ namespace OBDAVIO.Data.Utils
         public static string SerializeValues(DataRow dr, string separator = " - ")
         {
             string msg = string.Empty;
+            // The separator goes only between cells, so the values keep their own characters.
             for (int i = 0; i < dr.ItemArray.Count(); i++)
-                msg = msg + separator + dr[i];
-            // Trim strips any of the separator's characters from both ends, so values that begin
-            // or end with '-' or a space lose those characters too.
-            return msg.Trim(separator.ToCharArray());
+                msg = msg + (i == 0 ? string.Empty : separator) + dr[i];
+            return msg;
         }
 
         public static string SerializeDataTableToString(DataTable table, string tableName)
         {
+            // WriteXml needs a table name, so a table without one is written as tableName.
+            if (string.IsNullOrEmpty(table.TableName)) table.TableName = tableName;
             using (var stringWriter = new StringWriter())
             {
                 // The schema is written with the data, so the text can be read back with typed
@@ -360,14 +360,15 @@ namespace OBDAVIO.Data.Utils
             // every child table the import children missing from it.
             DataTable dt_main_d = dsToUpdate.Tables[dsToUpdate_mainTableName];
             DataTable dt_main_i = dsToImport.Tables[dsToImport_mainTableName];
-            foreach(DataRow dr_main_d in dt_main_d.Rows)
+            foreach(DataRow dr_main_d in dt_main_d.Rows.Cast<DataRow>().ToList())
             {
                 //try to find the id of this row to update in the other dataset
                 DataRow dr_main_i = dt_main_i.Rows.Cast<DataRow>().FirstOrDefault(dr => string.Equals(dr[dt_compareColumnName] as string, dr_main_d[dt_compareColumnName] as string, StringComparison.InvariantCultureIgnoreCase));
                 if (dr_main_i == null)
                 {
-                    // With no soft-delete column the row is marked Deleted, which is allowed while
-                    // enumerating Rows; otherwise it is stamped with the local time.
+                    // With no soft-delete column the row is deleted (an Added row leaves the table,
+                    // so the loop runs over a copy of Rows); otherwise it is stamped with the local
+                    // time.
                     if(string.IsNullOrEmpty(dsToUpdate_deletedOnColumn))
                         dr_main_d.Delete();
                     else
@@ -420,7 +421,7 @@ namespace OBDAVIO.Data.Utils
                         foreach (var drD in drD_sel)
                         {
                             int drD_hash = dr_equalityComparer.GetHashCode(drD);
-                            if (drD_hash == drI_hash)
+                            if (drD_hash == drI_hash && dr_equalityComparer.Equals(drD, drI))
                             {
                                 found = true;
                                 break;
@@ -472,9 +473,8 @@ namespace OBDAVIO.Data.Utils
                     foreach (var column in dtToImport_columns)
                     {
                         DataColumn column_i = column;
-                        // Values are compared only by hash code, so differing values with equal
-                        // hashes are not copied.
-                        if (dr_u[column_i.ColumnName].GetHashCode() != dr_i[column_i.ColumnName].GetHashCode())
+                        // Only values that differ are copied.
+                        if (!object.Equals(dr_u[column_i.ColumnName], dr_i[column_i.ColumnName]))
                         {
                             //update
                             dr_u[column_i.ColumnName] = dr_i[column_i.ColumnName];

@@ -53,9 +53,10 @@ namespace OBDAVIO.Data.Utils
 
                 for (int i = 0; i < numColumns; i++)
                 {
-                    // The key joins the values with no separator, so "1","23" and "12","3" collide
-                    // and the second one is dropped.
-                    lBuiltString.Append(lSourceRow[pColumnNames[i]].ToString());
+                    // Each value is preceded by its length, so "1","23" and "12","3" give
+                    // different keys.
+                    string lValue = lSourceRow[pColumnNames[i]].ToString();
+                    lBuiltString.Append(lValue.Length).Append(':').Append(lValue);
                     lNewRow[pColumnNames[i]] = lSourceRow[pColumnNames[i]];
                 }
 

@@ -11,8 +11,8 @@ using OBDAVIO.Data.Utils;
 namespace OBDAVIO.Data.Helpers.DataSet
 {
     /// <summary>
-    /// Rows count as equal when the summed per-column hashes match, so this compares hashes rather
-    /// than values and two different rows can collide.
+    /// Hashes rows by the summed per-column hashes; rows count as equal when every column holds the
+    /// same value, read as the hash reads it.
     /// </summary>
     public class DataRowHashEqualityComparer : IEqualityComparer<DataRow>
     {
@@ -37,14 +37,28 @@ namespace OBDAVIO.Data.Helpers.DataSet
         }
 
         /// <summary>
-        /// Two rows are equal exactly when their computed hashes are equal.
+        /// Two rows are equal when each column has the same value; with no column list, the columns
+        /// of dc1's table are compared.
         /// </summary>
         public bool Equals(DataRow dc1, DataRow dc2)
         {
-            int hash1 = GetHashCode(dc1);
-            int hash2 = GetHashCode(dc2);
+            IDictionary<string, Type> columns = dcList ?? DataSetUtils.GetDataColumnsNameType(dc1.Table.Columns.Cast<DataColumn>());
 
-            return hash1 == hash2;
+            return columns.All(dc => object.Equals(getValue(dc1[dc.Key], dc.Value), getValue(dc2[dc.Key], dc.Value)));
+        }
+
+        /// <summary>
+        /// The value as getHashCode reads it: dates (formatted when a format is set), int and double
+        /// parsed from their text, DBNull and other values as they are.
+        /// </summary>
+        private object getValue(object value, Type type)
+        {
+            if (value == DBNull.Value) return value;
+            if (type == typeof (DateTime))
+                return string.IsNullOrEmpty(dateTimeFormat) ? (object) DateTime.Parse(value.ToString()) : DateTime.Parse(value.ToString()).ToString(dateTimeFormat);
+            if (type == typeof (int)) return int.Parse(value.ToString());
+            if (type == typeof (double)) return double.Parse(value.ToString());
+            return value;
         }
 
 

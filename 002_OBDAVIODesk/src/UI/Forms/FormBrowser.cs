@@ -378,6 +378,7 @@ namespace OBDAVIO.Desk.UI.Forms
         }
         public void ExportDataSetToExcel(DataTable dt = null, bool onlyChecked = false)
         {
+            Excel.Application oApp = null;
             try
             {
                 if(dt == null)
@@ -385,7 +386,7 @@ namespace OBDAVIO.Desk.UI.Forms
 
                 // Excel stays hidden while cells are written. It is shown only at the end, with
                 // UserControl set so the user keeps the instance.
-                Excel.Application oApp = new Excel.ApplicationClass();
+                oApp = new Excel.ApplicationClass();
                 oApp.Visible = false;
                 Excel._Workbook oWb = oApp.Workbooks.Add(Missing.Value);
                 Excel._Worksheet oSheet = oWb.ActiveSheet as Excel._Worksheet;
@@ -444,7 +445,13 @@ namespace OBDAVIO.Desk.UI.Forms
             }
             catch (Exception ex)
             {
-                // Any interop failure is logged here and never reaches the caller.
+                // Any interop failure is logged here and never reaches the caller; the hidden Excel
+                // instance is closed without asking to save.
+                if (oApp != null)
+                {
+                    oApp.DisplayAlerts = false;
+                    oApp.Quit();
+                }
                 LogUtils.Instance.ReportError(ex.Message);
             }
         }
@@ -496,7 +503,7 @@ namespace OBDAVIO.Desk.UI.Forms
             __lvx.ListBind(rows, _ckField, _ckField2, _columnsBinderList);
 
             if(ListResult != null) ListResult.AutoResizeColumns(false);
-            else ((ListView)ListResult).AutoResizeColumns(ColumnHeaderAutoResizeStyle.ColumnContent);
+            else __listView.AutoResizeColumns(ColumnHeaderAutoResizeStyle.ColumnContent);
 
             __lvx.ResumeLayout(true);
 
