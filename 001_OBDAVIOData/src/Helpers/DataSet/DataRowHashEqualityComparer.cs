@@ -54,8 +54,11 @@ namespace OBDAVIO.Data.Helpers.DataSet
         private object getValue(object value, Type type)
         {
             if (value == DBNull.Value) return value;
+            // With a format, dates are read as their formatted text, so values that differ only
+            // below the format's precision are the same.
             if (type == typeof (DateTime))
                 return string.IsNullOrEmpty(dateTimeFormat) ? (object) DateTime.Parse(value.ToString()) : DateTime.Parse(value.ToString()).ToString(dateTimeFormat);
+            // Parsing the text throws when a column typed as int holds text that is not an integer.
             if (type == typeof (int)) return int.Parse(value.ToString());
             if (type == typeof (double)) return double.Parse(value.ToString());
             return value;
@@ -82,32 +85,8 @@ namespace OBDAVIO.Data.Helpers.DataSet
                 value = dr[dc.Key];
                 // A DBNull column adds nothing to the sum, so a null and a value hashing to zero
                 // are not told apart.
-                if (value == DBNull.Value)
-                {
-                }
-                else if (dc.Value == typeof (DateTime))
-                {
-                    // With a format, dates hash on their formatted text, so values that differ
-                    // only below the format's precision hash the same.
-                    if (string.IsNullOrEmpty(dateTimeFormat)) result += DateTime.Parse(value.ToString()).GetHashCode();
-                    else
-                        result +=
-                            DateTime.Parse(value.ToString()).ToString(dateTimeFormat).GetHashCode();
-                }
-                else if (dc.Value == typeof (int))
-                {
-                    // Parsing the text throws when a column typed as int holds text that is not an
-                    // integer.
-                    result += int.Parse(value.ToString()).GetHashCode();
-                }
-                else if (dc.Value == typeof (double))
-                {
-                    result += double.Parse(value.ToString()).GetHashCode();
-                }
-                else
-                {
-                    result += value.GetHashCode();
-                }
+                if (value != DBNull.Value)
+                    result += getValue(value, dc.Value).GetHashCode();
             }
             // The sum is order-independent, so swapping values between two columns gives the same
             // hash; int addition wraps on overflow.
