@@ -8,10 +8,10 @@ namespace OBDAVIO.Data.Model
     public abstract class CMDBaseId : CMDBase<int>
     {
         /// <summary>
-        /// Hides the base key name so key lookups on derived records use the "Id" column.
+        /// Name of the key column, returned by KeyNameP.
         /// </summary>
-        public new const string KeyName = "Id";
-        public new int Id
+        public const string KeyName = "Id";
+        public int Id
         {
             get { return KeyValue; }
             set { KeyValue = value; }

@@ -47,17 +47,14 @@ namespace OBDAVIO.Data.Utils
             newDataTable.BeginLoadData();
 
             //add the data
-            DataRow objDr;
-            foreach (object objLoopVariable in First.Rows)
+            foreach (DataRow objDr in First.Rows)
             {
-                objDr = (DataRow)objLoopVariable;
                 // With no primary key on the new table, LoadDataRow always adds a new row, and
                 // true marks it accepted (Unchanged).
                 newDataTable.LoadDataRow(objDr.ItemArray, true);
             }
-            foreach (object objLoopVariable in Second.Rows)
+            foreach (DataRow objDr in Second.Rows)
             {
-                objDr = (DataRow)objLoopVariable;
                 if (Distinct)
                 {
                     try

@@ -38,13 +38,13 @@ namespace OBDAVIO.Data.Helpers.DataSet
 
         /// <summary>
         /// Two rows are equal when each column has the same value; with no column list, the columns
-        /// of dc1's table are compared.
+        /// of dr1's table are compared.
         /// </summary>
-        public bool Equals(DataRow dc1, DataRow dc2)
+        public bool Equals(DataRow dr1, DataRow dr2)
         {
-            IDictionary<string, Type> columns = dcList ?? DataSetUtils.GetDataColumnsNameType(dc1.Table.Columns.Cast<DataColumn>());
+            IDictionary<string, Type> columns = dcList ?? DataSetUtils.GetDataColumnsNameType(dr1.Table.Columns.Cast<DataColumn>());
 
-            return columns.All(dc => object.Equals(getValue(dc1[dc.Key], dc.Value), getValue(dc2[dc.Key], dc.Value)));
+            return columns.All(dc => object.Equals(getValue(dr1[dc.Key], dc.Value), getValue(dr2[dc.Key], dc.Value)));
         }
 
         /// <summary>
