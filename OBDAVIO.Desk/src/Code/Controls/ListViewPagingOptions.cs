@@ -47,7 +47,7 @@ namespace OBDAVIO.Desk.Code.Controls
                 // For example, 45 rows at 10 per page gives 5 pages; a page size of zero or less
                 // counts as one page.
                 if (this.RowsPerPage > 0)
-                    return (int)Math.Ceiling(((double)this.TotalRows / (double)this.RowsPerPage));
+                    return (int)Math.Ceiling((double)this.TotalRows / this.RowsPerPage);
                 else
                     return 1;
             }

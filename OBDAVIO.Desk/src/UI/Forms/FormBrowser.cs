@@ -43,7 +43,7 @@ namespace OBDAVIO.Desk.UI.Forms
             // deferred, so a non-numeric Id throws a FormatException only when the sequence is
             // enumerated.
             get
-            { return from RowItemContext lT in ListResult.SelectedItems.OfType<ListViewItem>().Select(l => (RowItemContext)l.Tag) select int.Parse(lT.Id.ToString()); }
+            { return from lT in ListResult.SelectedItems.OfType<ListViewItem>().Select(l => (RowItemContext)l.Tag) select int.Parse(lT.Id.ToString()); }
         }
         /// <summary>
         /// Record selezionati.
@@ -51,7 +51,7 @@ namespace OBDAVIO.Desk.UI.Forms
         protected IEnumerable<int> ListResult_CheckedId
         {
             get
-            { return from RowItemContext lT in ListResult.Items.OfType<ListViewItem>().Where(l => l.Checked).Select(l => (RowItemContext)l.Tag) select int.Parse(lT.Id.ToString()); }
+            { return from lT in ListResult.Items.OfType<ListViewItem>().Where(l => l.Checked).Select(l => (RowItemContext)l.Tag) select int.Parse(lT.Id.ToString()); }
         }
         /// <summary>
         /// Record selezionati.
@@ -59,7 +59,7 @@ namespace OBDAVIO.Desk.UI.Forms
         protected IEnumerable<int> ListResult_SelectedId2
         {
             get
-            { return from RowItemContext lT in ListResult.SelectedItems.OfType<ListViewItem>().Select(l => (RowItemContext)l.Tag) select int.Parse(lT.Id2.ToString()); }
+            { return from lT in ListResult.SelectedItems.OfType<ListViewItem>().Select(l => (RowItemContext)l.Tag) select int.Parse(lT.Id2.ToString()); }
         }
 
         /// <summary>
@@ -68,7 +68,7 @@ namespace OBDAVIO.Desk.UI.Forms
         protected IEnumerable<string> ListResult_CheckedCode
         {
             get
-            { return (from ListViewItem l in ListResult.Items.OfType<ListViewItem>()
+            { return (from l in ListResult.Items.OfType<ListViewItem>()
                       where l.Checked
                       select ((RowItemContext)l.Tag).Id.ToString()); }
         }
@@ -78,7 +78,7 @@ namespace OBDAVIO.Desk.UI.Forms
         protected IEnumerable<string> ListResult_SelectedCode
         {
             get
-            { return from ListViewItem l in ListResult.SelectedItems.OfType<ListViewItem>() select ((RowItemContext)l.Tag).Id.ToString(); }
+            { return from l in ListResult.SelectedItems.OfType<ListViewItem>() select ((RowItemContext)l.Tag).Id.ToString(); }
         }
         /// <summary>
         /// Record selezionati.
@@ -86,7 +86,7 @@ namespace OBDAVIO.Desk.UI.Forms
         protected IEnumerable<string> ListResult_SelectedCode2
         {
             get
-            { return from ListViewItem l in ListResult.SelectedItems.OfType<ListViewItem>() select ((RowItemContext)l.Tag).Id2.ToString(); }
+            { return from l in ListResult.SelectedItems.OfType<ListViewItem>() select ((RowItemContext)l.Tag).Id2.ToString(); }
         }
 
         /// <summary>
@@ -294,7 +294,7 @@ namespace OBDAVIO.Desk.UI.Forms
         public virtual bool ShowNotificationConfirmation(DataSet ds)
         {
             // Counts rows across every table. Deleted and detached rows are not reported.
-            var drAll = from dt in ds.Tables.Cast<DataTable>().AsEnumerable() from dr in dt.Rows.Cast<DataRow>().AsEnumerable() select dr;
+            var drAll = from dt in ds.Tables.Cast<DataTable>() from dr in dt.Rows.Cast<DataRow>() select dr;
 
             return MessageBox.Show("Verranno aggiunti " + drAll.Where(drDb => (drDb.RowState == DataRowState.Added)).Count() + ", "+ Environment.NewLine+
                             "modificati " + drAll.Where(drDb => (drDb.RowState == DataRowState.Modified)).Count() + ", "+ Environment.NewLine+
@@ -358,10 +358,10 @@ namespace OBDAVIO.Desk.UI.Forms
         /// </summary>
         public DataTable ExportListResultToDataSet(bool onlyChecked)
         {
-            DataTable dtExcelCmd_excel_export = new DataTable();
+            DataTable dtExport = new DataTable();
             foreach (string colName in ListColumns.Select(ch=>ch.ColumnName))
             {
-                dtExcelCmd_excel_export.Columns.Add(colName);
+                dtExport.Columns.Add(colName);
             }
             // Checked export needs a checkbox list, so this throws before any row is read.
             if (onlyChecked && !ListResult.CheckBoxes) throw new Exception("Si è scelto di esportare solo gli elementi selezionati previa checkbox ma la listview non è abilitata per le checkbox");
@@ -370,11 +370,11 @@ namespace OBDAVIO.Desk.UI.Forms
 
             foreach (ListViewItem item in source)
             {
-                dtExcelCmd_excel_export.Rows.Add(item.SubItems.OfType<ListViewItem.ListViewSubItem>()
+                dtExport.Rows.Add(item.SubItems.OfType<ListViewItem.ListViewSubItem>()
                     .Skip(ListResult.CheckBoxes ? 1 : 0)//salta alla prima colonna dopo ID qunado ci sono i checkBox
                     .Select(r => r.Text).ToArray());//esporta la riga corrente
             }
-            return dtExcelCmd_excel_export;
+            return dtExport;
         }
         public void ExportDataSetToExcel(DataTable dt = null, bool onlyChecked = false)
         {
@@ -465,19 +465,19 @@ namespace OBDAVIO.Desk.UI.Forms
                 listBind((from y in dt.Rows.Cast<DataRow>() select y),       _ckField, _ckField2, _listView, _columnsBinderList, rowStateFilter, filteringRowFunc);
             else listBind((from y in dt.Select(selectFilter) select y), _ckField, _ckField2, _listView, _columnsBinderList, rowStateFilter, filteringRowFunc);
         }
-        protected void listBind(IEnumerable<DataRow> _rows, string _ckField = null, string _ckField2 = null, ListView __listView = null, IEnumerable<ListViewColumnBinder> _columnsBinderList = null, DataRowState? rowStateFilter = null, IEnumerable<Func<DataRow, bool>> filteringRowFunc = null)
+        protected void listBind(IEnumerable<DataRow> _rows, string _ckField = null, string _ckField2 = null, ListView _listView = null, IEnumerable<ListViewColumnBinder> _columnsBinderList = null, DataRowState? rowStateFilter = null, IEnumerable<Func<DataRow, bool>> filteringRowFunc = null)
         {
-            if (__listView == null) __listView = ListResult;
+            if (_listView == null) _listView = ListResult;
             if (_columnsBinderList == null) _columnsBinderList = ListColumns;
             // The key field defaults to the first binder's column, so the binder list must not be
             // empty.
             if (string.IsNullOrEmpty(_ckField)) _ckField = _columnsBinderList.ElementAt(0).ColumnName;
 
-            // The list must be a OBDAVIOListView, because __lvx is used below without a null
-            // check.
-            var __lvx = __listView as OBDAVIOListView;
+            // The list must be a OBDAVIOListView, because obdavioListView is used below without a
+            // null check.
+            var obdavioListView = _listView as OBDAVIOListView;
 
-            var rows = _rows.Cast<DataRow>();
+            var rows = _rows;
 
             if (rowStateFilter != null)
                 rows = rows.Where(drDb => (drDb.RowState == rowStateFilter.Value));
@@ -496,16 +496,16 @@ namespace OBDAVIO.Desk.UI.Forms
             }
 
             // Layout is suspended across clear and rebind to avoid a redraw per item.
-            __lvx.SuspendLayout();
+            obdavioListView.SuspendLayout();
 
-            __lvx.Items.Clear();
+            obdavioListView.Items.Clear();
 
-            __lvx.ListBind(rows, _ckField, _ckField2, _columnsBinderList);
+            obdavioListView.ListBind(rows, _ckField, _ckField2, _columnsBinderList);
 
             if(ListResult != null) ListResult.AutoResizeColumns(false);
-            else __listView.AutoResizeColumns(ColumnHeaderAutoResizeStyle.ColumnContent);
+            else _listView.AutoResizeColumns(ColumnHeaderAutoResizeStyle.ColumnContent);
 
-            __lvx.ResumeLayout(true);
+            obdavioListView.ResumeLayout(true);
 
             // Lists each badly bound column as "ColumnName (HeaderName)".
             if (_columnsBinderList.Any(cb => cb.WrongBinding))
@@ -527,7 +527,6 @@ namespace OBDAVIO.Desk.UI.Forms
             if (tv == null) tv = TreeResult;
 
             DataTable tab = ds.Tables[idMainTable];
-            DataRelationCollection relations = tab.ChildRelations;
 
             tv.Nodes.Clear();
             foreach (DataRow r1 in tab.Rows)

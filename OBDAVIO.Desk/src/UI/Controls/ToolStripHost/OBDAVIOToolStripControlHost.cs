@@ -16,7 +16,7 @@ namespace OBDAVIO.Desk.UI.Controls.ToolStripHost
 
         string uniqueTagForAutoInsertedElements = "tagForAutoInsertedElements";
         public OBDAVIOToolStripControlHost(T c, string name)
-            : base((Control)c, name) 
+            : base(c, name) 
         {
             // The Guid suffix lets each host find only its own spacer when several share one
             // strip.
